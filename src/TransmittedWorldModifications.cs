@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TransmittedWorldModifications : MonoBehaviour
+{
+    public WorldModificationsData worldModificationsData;
+}
