@@ -13,7 +13,7 @@ public static class Noise
         float[,] noiseMap = new float[mapSize, mapSize];
 
         // Add a unique offset based on the feature type to generate different noise maps
-        int featureOffset = seed + featureType.GetHashCode();
+        int featureOffset = seed + StableHash(featureType);
         // Seeding with the feature name gives each feature its own generator stream, so "terrain"
         // and "props" differ for one seed.
         System.Random prng = new(featureOffset);
@@ -94,7 +94,7 @@ public static class Noise
         float[,] noiseMap = new float[mapSize, mapSize];
 
         // Add a unique offset based on the feature type to generate different noise maps
-        int featureOffset = seed + featureType.GetHashCode();
+        int featureOffset = seed + StableHash(featureType);
         System.Random prng = new(featureOffset);
 
         for (int y = 0; y < mapSize; y++)
@@ -108,6 +108,16 @@ public static class Noise
         }
 
         return noiseMap;
+    }
+
+    // string.GetHashCode changes from one run to the next on .NET, and a saved or shared world must
+    // come back the same.
+    static int StableHash(string text)
+    {
+        int hash = 17;
+        foreach (char c in text)
+            hash = hash * 31 + c;
+        return hash;
     }
 
     static float GenerateRandomValue(int x, int y, System.Random prng)
