@@ -128,6 +128,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
