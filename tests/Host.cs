@@ -74,7 +74,7 @@ public sealed class Host : IDisposable
 
     public Host MenuOffline()
     {
-        Send("click LoginButton", "type LoginUsername ann", "type LoginPassword secret", "click LoginSubmit", "wait 0.5", "show MainMenu");
+        Send("wait 0.1", "click LoginButton", "type LoginUsername ann", "type LoginPassword secret", "click LoginSubmit", "wait 0.5", "show MainMenu");
         Expect("MainMenu active");
         return this;
     }
