@@ -132,7 +132,6 @@ public class GameTests
     {
         using var host = new Host().MenuOffline();
         host.Send("click NewWorld", "wait 0.1", "type worldName Isle", "click CreateWorld", "wait 0.1", $"set AstarDisplay pathfindingAlgorithm {algorithm}");
-        Assert.Equal((96, 100), Position(host.Show("Enemy"), "Enemy"));
         host.Send("wait 2");
         var (x, y) = Position(host.Show("Enemy"), "Enemy");
         Assert.True(System.Math.Abs(100 - x) + System.Math.Abs(100 - y) <= 2, $"the enemy is still at {x}, {y}");

@@ -16,8 +16,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         static readonly HttpClient http = new();

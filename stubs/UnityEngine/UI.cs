@@ -125,8 +125,7 @@ namespace UnityEngine.EventSystems
         public enum InputButton
         {
             Left,
-            Right,
-            Middle
+            Right
         }
 
         public InputButton button;
