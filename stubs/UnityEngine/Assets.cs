@@ -151,13 +151,15 @@ namespace UnityEngine
     {
         // What the clips' animation events would call: a trigger's clip sends its function to the GameObject.
         [SerializeField] List<(int trigger, string function)> events = new();
-        readonly Dictionary<int, float> parameters = new();
 
         public static int StringToHash(string name) => name.GetHashCode();
 
         public void AddEvent(string trigger, string function) => events.Add((StringToHash(trigger), function));
 
-        public void SetFloat(int id, float value) => parameters[id] = value;
+        // Parameters only change how the clips play, and nothing is drawn here.
+        public void SetFloat(int id, float value)
+        {
+        }
 
         public void SetTrigger(int id)
         {
