@@ -51,6 +51,14 @@ namespace UnityEngine.Events
             foreach (var listener in listeners.ToList()) listener(value);
         }
 
+        // What a UI control's value setter does: a new value is kept and sent to the listeners.
+        internal void Change(ref T field, T value)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return;
+            field = value;
+            Invoke(value);
+        }
+
         // Listeners added at run time are not copied, as in Unity.
         internal override UnityEventBase Clone(Func<Object, Object> remap) => new UnityEvent<T>();
     }
@@ -76,16 +84,7 @@ namespace UnityEngine.UI
         [SerializeField] float sliderValue;
         public UnityEvent<float> onValueChanged = new();
 
-        public float value
-        {
-            get => sliderValue;
-            set
-            {
-                if (sliderValue == value) return;
-                sliderValue = value;
-                onValueChanged.Invoke(value);
-            }
-        }
+        public float value { get => sliderValue; set => onValueChanged.Change(ref sliderValue, value); }
     }
 }
 
@@ -105,16 +104,7 @@ namespace TMPro
         [SerializeField] string fieldText = "";
         public UnityEvent<string> onValueChanged = new();
 
-        public string text
-        {
-            get => fieldText;
-            set
-            {
-                if (fieldText == value) return;
-                fieldText = value;
-                onValueChanged.Invoke(value);
-            }
-        }
+        public string text { get => fieldText; set => onValueChanged.Change(ref fieldText, value); }
     }
 }
 
