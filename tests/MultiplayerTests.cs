@@ -59,6 +59,10 @@ public class MultiplayerTests
         host.Send("wait 5.5");
         Assert.DoesNotContain("Auto save!", host.Show("Player(Clone)"));
         Assert.Empty(Directory.GetFiles(Path.Combine(host.Data, "saves")));
+
+        // The players' state sent again puts the own player on its cell, not that far further.
+        host.Send("key d", "wait 0.6", "set TransmittedDataManager messageToSend get_players_state", "set TransmittedDataManager send true", "wait 0.5");
+        Assert.Equal((101, 100), Position(host.Show("Player(Clone)"), "Player(Clone)"));
         Assert.True(host.Quit());
     }
 
