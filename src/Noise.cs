@@ -59,7 +59,7 @@ public static class Noise
 
                 if (noiseHeight > maxNoiseHeight)
                     maxNoiseHeight = noiseHeight;
-                else if (noiseHeight < minNoiseHeight)
+                if (noiseHeight < minNoiseHeight)
                     minNoiseHeight = noiseHeight;
 
                 noiseMap[x, y] = noiseHeight;
