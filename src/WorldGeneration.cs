@@ -33,6 +33,8 @@ public class WorldGeneration : MonoBehaviour {
     }
 
     void Start() {
+        if (!TransmittedDataManager.Instance) return;
+
         transmittedWorldOptions = TransmittedDataManager.Instance.transmittedWorldOptions;
 
         mapSize = transmittedWorldOptions.worldOptionsData.mapSize;
