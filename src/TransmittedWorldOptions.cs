@@ -7,6 +7,7 @@ public class TransmittedWorldOptions : MonoBehaviour
     public string worldName;
 
     Image mapPreviewImage;
+    Sprite mapPreviewSprite;
 
     void Awake()
     {
@@ -68,6 +69,13 @@ public class TransmittedWorldOptions : MonoBehaviour
         if (!mapPreviewImage)
             mapPreviewImage = GameObject.Find("MapPreview").GetComponent<Image>();
 
+        // The previous preview's texture and sprite are no longer shown
+        if (mapPreviewSprite)
+        {
+            Destroy(mapPreviewSprite.texture);
+            Destroy(mapPreviewSprite);
+        }
+
         int size = worldOptionsData.mapSize;
 
         Texture2D texture = new(size, size)
@@ -92,5 +100,6 @@ public class TransmittedWorldOptions : MonoBehaviour
         Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 
         mapPreviewImage.sprite = sprite;
+        mapPreviewSprite = sprite;
     }
 }
