@@ -269,5 +269,6 @@ public class UDPClient : MonoBehaviour
     private void OnApplicationQuit()
     {
         SendData("disconnect");
+        client?.Close();
     }
 }
