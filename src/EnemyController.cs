@@ -106,11 +106,11 @@ public class EnemyController : MonoBehaviour
     private void JumpTowardsTarget()
     {
         timeToJump += Time.deltaTime;
-        float durationHalf = timeToJump / currentSpeed;
+        float progress = timeToJump / currentSpeed;
 
-        transform.position = Vector2.Lerp(startPosition, targetPosition, durationHalf);
+        transform.position = Vector2.Lerp(startPosition, targetPosition, progress);
 
-        if (durationHalf >= 1f)
+        if (progress >= 1f)
         {
             currentState = EnemyState.Idle;
             actionCooldown = actionRecover;

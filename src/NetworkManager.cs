@@ -58,9 +58,9 @@ public class NetworkManager : MonoBehaviour
 
     public void RemovePlayer(string username)
     {
-        var networkController = GetPlayerByUsername(username);
-        if (networkController == null) return;
-        Destroy(networkController.networkController.gameObject);
+        var player = GetPlayerByUsername(username);
+        if (player == null) return;
+        Destroy(player.networkController.gameObject);
 
         connectedPlayers.RemoveAll(player => player.username.Equals(username));
     }

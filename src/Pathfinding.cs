@@ -40,7 +40,7 @@ public static class Pathfinding
             return displayNodes;
         }
 
-        private static float GetGCost(int x, int y, float moveSpeed, float attackSpeed, float actionRecover)
+        private static float GetWalkTimeCost(int x, int y, float moveSpeed, float attackSpeed, float actionRecover)
         {
             TileSettings tileSettings = WorldManager.GetTileSettings(x, y);
             PropObject propObject = WorldManager.GetPropObject(x, y);
@@ -108,7 +108,7 @@ public static class Pathfinding
                     Node node = grid[x, y];
                     node.gCost = 0;
                     node.hCost = 0;
-                    node.walkCost = GetGCost(x, y, moveSpeed, attackSpeed, actionRecover);
+                    node.walkCost = GetWalkTimeCost(x, y, moveSpeed, attackSpeed, actionRecover);
                     node.parent = null;
                 }
             }

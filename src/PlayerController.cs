@@ -108,11 +108,11 @@ public class PlayerController : MonoBehaviour
     void JumpTowardsTarget()
     {
         timeToJump += Time.deltaTime;
-        float durationHalf = timeToJump / currentSpeed;
+        float progress = timeToJump / currentSpeed;
 
-        transform.position = Vector2.Lerp(startPosition, targetPosition, durationHalf);
+        transform.position = Vector2.Lerp(startPosition, targetPosition, progress);
         
-        if (durationHalf >= 1f)
+        if (progress >= 1f)
         {
             currentState = PlayerState.Idle;
             actionCooldown = actionRecover;
@@ -135,9 +135,9 @@ public class PlayerController : MonoBehaviour
     void PerformAttack()
     {
         attackDuration += Time.deltaTime;
-        float durationHalf = attackDuration / currentSpeed;
+        float progress = attackDuration / currentSpeed;
 
-        if (durationHalf >= 1f)
+        if (progress >= 1f)
         {
             currentState = PlayerState.Idle;
             actionCooldown = actionRecover;

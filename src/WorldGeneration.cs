@@ -115,9 +115,9 @@ public class WorldGeneration : MonoBehaviour {
 
                 // An object is created for every cell, even an empty one, so propsObjectsMap never
                 // has a null entry.
-                var tileIns = Instantiate(propPrefab, new Vector2(x, y), Quaternion.identity, transform);
+                var propIns = Instantiate(propPrefab, new Vector2(x, y), Quaternion.identity, transform);
 
-                PropObject propObject = tileIns.GetComponent<PropObject>();
+                PropObject propObject = propIns.GetComponent<PropObject>();
 
                 WorldManager.propsObjectsMap[x, y] = propObject;
 
