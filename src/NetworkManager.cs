@@ -28,7 +28,7 @@ public class NetworkManager : MonoBehaviour
 
             if (player != null)
             {
-                player.networkController.gameObject.transform.position = (Vector3)position;
+                player.networkController.gameObject.transform.position = position;
             }
             else
             {

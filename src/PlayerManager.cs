@@ -24,7 +24,7 @@ public class PlayerManager : MonoBehaviour
     {
         if (playerIns)
         {
-            playerIns.gameObject.transform.position = (Vector3)position;
+            playerIns.gameObject.transform.position = position;
         }
         else
         {
