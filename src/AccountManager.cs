@@ -80,9 +80,7 @@ public static class AccountManager
             }
             else
             {
-                string response = webRequest.downloadHandler.text;
-
-                onResult(response);
+                onResult(webRequest.downloadHandler.text);
             }
         }
     }
@@ -94,8 +92,7 @@ public static class AccountManager
     }
     public static string LoadHashCode()
     {
-        string hashCode = PlayerPrefs.GetString("hash_code", null);
-        return hashCode;
+        return PlayerPrefs.GetString("hash_code", null);
     }
     public static string GenerateHashCode(string username, string password)
     {

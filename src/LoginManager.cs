@@ -100,8 +100,7 @@ public class LoginManager : MonoBehaviour
 
                 loginMenu.SetActive(false);
 
-                Account account = JsonUtility.FromJson<AccountData>(accountInfo).data;
-                AccountManager.clientAccount = account;
+                AccountManager.clientAccount = JsonUtility.FromJson<AccountData>(accountInfo).data;
 
                 Utilities.LoadScene("Menu");
             }
@@ -166,8 +165,7 @@ public class LoginManager : MonoBehaviour
         {
             if (!string.IsNullOrEmpty(accountInfo) && !accountInfo.Contains("\"data\":null"))
             {
-                Account account = JsonUtility.FromJson<AccountData>(accountInfo).data;
-                AccountManager.clientAccount = account;
+                AccountManager.clientAccount = JsonUtility.FromJson<AccountData>(accountInfo).data;
 
                 Utilities.LoadScene("Menu");
             }

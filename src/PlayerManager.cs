@@ -60,8 +60,7 @@ public class PlayerManager : MonoBehaviour
     
     public PlayerStateData GetPlayerStateData()
     {
-        InventoryManager inventoryManager = InventoryManager.Instance;
-        Slot[] slots = inventoryManager.slots;
+        Slot[] slots = InventoryManager.Instance.slots;
         SlotData[] slotInventoryDatas = new SlotData[slots.Length];
         for (int i = 0; i < slots.Length; i++)
         {

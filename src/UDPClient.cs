@@ -156,9 +156,8 @@ public class UDPClient : MonoBehaviour
             // Traite le message de données du monde
             case "world_data":
             {
-                var jsonMessage = message;
                 var lengthToRemove = "world_data:".Length;
-                var json = jsonMessage.Substring(lengthToRemove, jsonMessage.Length - lengthToRemove);
+                var json = message.Substring(lengthToRemove, message.Length - lengthToRemove);
 
                 var worldSaveData = JsonUtility.FromJson<WorldOptionsData>(json);
 

@@ -83,9 +83,7 @@ public class WorldGeneration : MonoBehaviour {
         propGenerationText.color = new(1f, 0f, 0f);
 
         // Wait for noise map generation to finish before continuing
-        float[,] terrainNoiseMap = await Task.Run(() => Noise.GenerateNoiseMap(mapSize, seed, noiseScale, octaves, persistence, lacunarity, offset, "terrain"));
-
-        WorldManager.terrainNoiseMap = terrainNoiseMap;
+        WorldManager.terrainNoiseMap = await Task.Run(() => Noise.GenerateNoiseMap(mapSize, seed, noiseScale, octaves, persistence, lacunarity, offset, "terrain"));
 
         for (int y = 0; y < mapSize; y++) {
             for (int x = 0; x < mapSize; x++) {
