@@ -159,10 +159,10 @@ public class UDPClient : MonoBehaviour
                 var lengthToRemove = "world_data:".Length;
                 var json = message.Substring(lengthToRemove, message.Length - lengthToRemove);
 
-                var worldSaveData = JsonUtility.FromJson<WorldOptionsData>(json);
+                var worldOptionsData = JsonUtility.FromJson<WorldOptionsData>(json);
 
                 // set world data
-                TransmittedDataManager.Instance.transmittedWorldOptions.worldOptionsData = worldSaveData;
+                TransmittedDataManager.Instance.transmittedWorldOptions.worldOptionsData = worldOptionsData;
 
                 // load the game
                 MenuManager.Instance.LoadGame(false, true);
