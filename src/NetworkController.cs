@@ -94,7 +94,7 @@ public class NetworkController : MonoBehaviour
         currentState = PlayerState.Jumping;
     }
 
-    // ExÃ©cute un saut vers la position cible
+    // Exécute un saut vers la position cible
     private void JumpTowardsTarget()
     {
         timeToJump += Time.deltaTime;
@@ -119,7 +119,7 @@ public class NetworkController : MonoBehaviour
         attackPosition = transform.position + new Vector3(moveX, moveY);
     }
 
-    // ExÃ©cute l'attaque
+    // Exécute l'attaque
     private void PerformAttack()
     {
         attackDuration += Time.deltaTime;
@@ -127,7 +127,7 @@ public class NetworkController : MonoBehaviour
         if (progress >= 1f) currentState = PlayerState.Idle;
     }
 
-    // RÃ©cupÃ¨re la vitesse du saut en fonction du terrain
+    // Récupère la vitesse du saut en fonction du terrain
     private float GetSpeed()
     {
         var speedMult = WorldManager.GetTileSettings(transform.position).speedMultiplier;

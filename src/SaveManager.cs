@@ -7,7 +7,7 @@ public static class SaveManager
 {
     private static string saveDirectory;
 
-    // VÃ©rifier si une sauvegarde existe et la crÃ©er si nÃ©cessaire
+    // Vérifier si une sauvegarde existe et la créer si nécessaire
     public static void CheckupDirectory()
     {
         saveDirectory = Path.Combine(Application.persistentDataPath, "saves");
@@ -40,7 +40,7 @@ public static class SaveManager
         SaveGameData(saveName, gameData);
     }
 
-    // Stocker en json les informations du monde enregistrÃ©
+    // Stocker en json les informations du monde enregistré
     private static void SaveGameData(string saveName, GameData gameData)
     {
         var fullPath = Path.Combine(saveDirectory, saveName + ".json");
@@ -58,7 +58,7 @@ public static class SaveManager
         File.WriteAllText(fullPath, json);
     }
 
-    // RÃ©cupÃ©rer les informations d'un monde enregistrÃ©
+    // Récupérer les informations d'un monde enregistré
     public static GameData LoadGameData(string saveName)
     {
         var fullPath = Path.Combine(saveDirectory, saveName + ".json");
@@ -85,7 +85,7 @@ public static class SaveManager
     }
 
 
-    // rÃ©cupÃ©rer la liste des sauvegardes
+    // récupérer la liste des sauvegardes
     public static List<string> ListAllSaves()
     {
         List<string> saveNames = new();

@@ -19,12 +19,12 @@ public static class Utilities
         if (value < 0.5f)
         {
             // De rouge vers jaune (0.0 - 0.5)
-            var t = value / 0.5f; // Normalisation de 0.0 Ã  1.0
+            var t = value / 0.5f; // Normalisation de 0.0 à 1.0
             return Color.Lerp(Color.red, Color.yellow, t);
         }
 
         // De jaune vers vert (0.5 - 1.0)
-        var s = (value - 0.5f) / 0.5f; // Normalisation de 0.0 Ã  1.0
+        var s = (value - 0.5f) / 0.5f; // Normalisation de 0.0 à 1.0
         return Color.Lerp(Color.yellow, Color.green, s);
     }
 
@@ -42,7 +42,7 @@ public static class Utilities
     {
         result = Vector2.zero;
 
-        // Diviser la chaÃ®ne au caractÃ¨re ','
+        // Diviser la chaîne au caractère ','
         var parts = input.Split(',');
 
         if (parts.Length == 2 && float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x) &&
