@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>The single-player jobs, through the example's scenes and the game's code, as a user plays them.</summary>
+/// <summary>The single-player game, through the example's scenes and the game's code, as a user plays it.</summary>
 public class GameTests
 {
     internal static (float x, float y) Position(string shown, string name)
